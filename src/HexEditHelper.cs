@@ -368,7 +368,7 @@ namespace MCUChecksum
         {
             byte[] downloadByte = new byte[size];
             //对于32位就是0xff 0xff 0xff 0xff
-            int val = (int)Math.Pow(2, bit) - 1;
+            int val = (int)((long)Math.Pow(2, bit) - 1);
 
             byte hval = (byte)(val >> 8);
             byte lval = (byte)val;
