@@ -48,25 +48,30 @@ namespace MCUChecksum
             if (ofd.ShowDialog() == true)
             {
                 bool result = true;
-                // Only these exact lower-case extensions load data. Any other file keeps the
-                // previous image and filetype.
-                if (Path.GetExtension(ofd.FileName) == ".hex")
+                // These extensions load in any letter case. Another extension or a corrupt file is
+                // refused and clears the file name, so merge asks for a file again.
+                if (Path.GetExtension(ofd.FileName).ToLowerInvariant() == ".hex")
                 {
                     result = OpenHex(ofd.FileName);
                     filetype = 1;
                 }
-                else if (Path.GetExtension(ofd.FileName) == ".bin")
+                else if (Path.GetExtension(ofd.FileName).ToLowerInvariant() == ".bin")
                 {
                     OpenBin(ofd.FileName);
                     filetype = 2;
                 }
-                else if (Path.GetExtension(ofd.FileName) == ".ihex")
+                else if (Path.GetExtension(ofd.FileName).ToLowerInvariant() == ".ihex")
                 {
                     result = OpenHex(ofd.FileName);
                     filetype = 3;
                 }
+                else
+                    result = false;
                 if (!result)
+                {
                     MessageBox.Show("文件格式错误，载入失败");
+                    filename.Text = "";
+                }
                 else
                     filename.Text = ofd.FileName;
 
@@ -78,70 +83,79 @@ namespace MCUChecksum
         {
             string hex = "";
             string[] hex_string;
-            using (FileStream fileStream = new FileStream(filename, FileMode.Open))
+            using (FileStream fileStream = new FileStream(filename, FileMode.Open, FileAccess.Read))
             {
                 StreamReader reader = new StreamReader(fileStream);
 
                 hex = reader.ReadToEnd();
-                // Splitting on ':' leaves each record without its colon but with its line ending.
-                string[] lines = hex.Split(':');
-                ArrayList AA = new ArrayList();
-                ArrayList lin = new ArrayList();
-                foreach (string line in lines)
+                try
                 {
-                    if (line != "")
+                    // Splitting on ':' leaves each record without its colon but with its line ending.
+                    string[] lines = hex.Split(':');
+                    ArrayList AA = new ArrayList();
+                    ArrayList lin = new ArrayList();
+                    foreach (string line in lines)
                     {
-                        // Characters 6..7 are the record type.
-                        if (line.Substring(6, 2) == "02")
+                        if (line != "")
                         {
-                            // Each segment or linear base is collected. The largest one sizes the
-                            // buffer.
-                            int t = Convert.ToInt32(line.Substring(8, 4), 16) << 4;
-                            AA.Add(t);
+                            // Characters 6..7 are the record type.
+                            if (line.Substring(6, 2) == "02")
+                            {
+                                // Each segment or linear base is collected. The largest one sizes the
+                                // buffer.
+                                int t = Convert.ToInt32(line.Substring(8, 4), 16) << 4;
+                                AA.Add(t);
+                            }
+                            else if (line.Substring(6, 2) == "04")
+                            {   //linear address
+                                int t = Convert.ToInt32(line.Substring(8, 4), 16) << 16;
+                                AA.Add(t);
+                            }
+                            else if (line.Substring(6, 2) == "00")
+                            {
+                                lin.Add(line);
+                            }
                         }
-                        else if (line.Substring(6, 2) == "04")
-                        {   //linear address
-                            int t = Convert.ToInt32(line.Substring(8, 4), 16) << 16;
-                            AA.Add(t);
-                        }
-                        else if (line.Substring(6, 2) == "00")
+
+                    }
+                    hex_string = (string[])lin.ToArray(typeof(string));
+                    int length = hex_string.Length;
+                    // Size is the last data record's address plus its byte count, e.g. 0x1FF0 with
+                    // 0x10 bytes gives 0x2000. The last data record must end highest.
+                    var row = Convert.ToInt32(hex_string[length - 1].Substring(2, 4), 16) + Convert.ToInt32(hex_string[length - 1].Substring(0, 2), 16);
+                    // With no 02 or 04 records the object sequence is empty and Max returns null, so
+                    // the size is just row.
+                    var aa = AA.ToArray().Max();
+                    var all = aa == null ? row : (int)aa + row;
+                    hex_data = new byte[all];
+                    // Replaces the array just allocated. Bytes that no record writes keep the
+                    // InitByteArray fill.
+                    hex_data = HexEditHelper.InitByteArray(all, 32);
+                    // Takes every split line, not only data records, so the 02 and 04 records are
+                    // applied.
+                    int status = HexEditHelper.HexStringToByteArray(lines, ref hex_data);
+                    if (status != 0)
+                    {
+                        return false;
+                    }
+                    // If every byte is 0xFF, validAddress stays 0.
+                    validAddress = 0;
+                    for (int i =0; i < hex_data.Length; i++)
+                    {
+                        if (hex_data[i] != 0xff)
                         {
-                            lin.Add(line);
+                            validAddress = i;
+                            break;
                         }
                     }
-
+                    FileRange.Content = string.Format("当前文件空间范围：0x{0} ~ 0x{1}", Convert.ToString(validAddress, 16).PadLeft(8, '0').ToUpper(),Convert.ToString(all - 1, 16).PadLeft(8, '0').ToUpper());
+                    return true;
                 }
-                hex_string = (string[])lin.ToArray(typeof(string));
-                int length = hex_string.Length;
-                // Size is the last data record's address plus its byte count, e.g. 0x1FF0 with
-                // 0x10 bytes gives 0x2000. The last data record must end highest.
-                var row = Convert.ToInt32(hex_string[length - 1].Substring(2, 4), 16) + Convert.ToInt32(hex_string[length - 1].Substring(0, 2), 16);
-                // With no 02 or 04 records the object sequence is empty and Max returns null, so
-                // the size is just row.
-                var aa = AA.ToArray().Max();
-                var all = aa == null ? row : (int)aa + row;
-                hex_data = new byte[all];
-                // Replaces the array just allocated. Bytes that no record writes keep the
-                // InitByteArray fill.
-                hex_data = HexEditHelper.InitByteArray(all, 32);
-                // Takes every split line, not only data records, so the 02 and 04 records are
-                // applied.
-                int status = HexEditHelper.HexStringToByteArray(lines, ref hex_data);
-                if (status != 0)
+                catch
                 {
+                    // A short record, a bad hex digit or no data record at all is a format error.
                     return false;
                 }
-                // If every byte is 0xFF, validAddress keeps its previous value.
-                for (int i =0; i < hex_data.Length; i++)
-                {
-                    if (hex_data[i] != 0xff)
-                    {
-                        validAddress = i;
-                        break;
-                    }
-                }
-                FileRange.Content = string.Format("当前文件空间范围：0x{0} ~ 0x{1}", Convert.ToString(validAddress, 16).PadLeft(8, '0').ToUpper(),Convert.ToString(all - 1, 16).PadLeft(8, '0').ToUpper());
-                return true;
             }
         }
 
@@ -150,11 +164,12 @@ namespace MCUChecksum
         /// </summary>
         private void OpenBin(string filename)
         {
-            FileStream fStream = new FileStream(filename,FileMode.Open);
+            FileStream fStream = new FileStream(filename,FileMode.Open, FileAccess.Read);
 
             BinaryReader bReader = new BinaryReader(fStream);
 
             long Size = fStream.Length;
+            validAddress = 0;
 
             hex_data = new byte[Size];
 
