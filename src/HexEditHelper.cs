@@ -37,12 +37,12 @@ namespace MCUChecksum
 
             bool is_data_got = false;
             int mod = ConstantDefine.HexLineBase;
-            int datum = (int)0;
+            int datum = 0;
 
             #region 2011-03-03 增加了按2个字节来算，也可以按4个字节(int32)来算
             // The image is scanned in 2-byte words. A word equal to 0xFFFF counts as blank.
             int data_size_in_byte = 2;
-            int mark = (int)0xFFFF;
+            int mark = 0xFFFF;
             datum = mark;
             #endregion
 
@@ -158,10 +158,10 @@ namespace MCUChecksum
 
             bool is_data_got = false;
             int mod = ConstantDefine.HexLineBase;
-            int datum = (int)0;
+            int datum = 0;
             #region 2011-03-03 增加了按2个字节来算，也可以按4个字节(int32)来算
             int data_size_in_byte = 2;
-            int mark = (int)0xFFFF;
+            int mark = 0xFFFF;
             datum = mark;
             #endregion
 

@@ -408,7 +408,7 @@ namespace MCUChecksum
             StringBuilder hexString = new StringBuilder();
 
             int data_size_in_byte = 2;
-            int mark = (int)0xFFFF;
+            int mark = 0xFFFF;
             int datum = mark;
 
 
