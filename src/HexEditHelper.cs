@@ -143,8 +143,8 @@ namespace MCUChecksum
             // Convert.ToString writes lowercase hex, so the whole text is uppercased once here.
             hex_str = sb.ToString().ToUpper();
 
-            // Always returns 0.
-            return (int)0;
+            // Always returns S_OK.
+            return ConstantDefine.S_OK;
         }
 
         /// <summary>
@@ -256,7 +256,7 @@ namespace MCUChecksum
 
             hex_str = sb.ToString().ToUpper();
 
-            return (int)0;
+            return ConstantDefine.S_OK;
         }
         /// <summary>
         /// 将hex字符串中的数据转换到byte数组中

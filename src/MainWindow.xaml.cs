@@ -134,7 +134,7 @@ namespace MCUChecksum
                     // Takes every split line, not only data records, so the 02 and 04 records are
                     // applied.
                     int status = HexEditHelper.HexStringToByteArray(lines, ref hex_data);
-                    if (status != 0)
+                    if (status != ConstantDefine.S_OK)
                     {
                         return false;
                     }
@@ -441,7 +441,7 @@ namespace MCUChecksum
 
                     for (int k = 0; k < data_size_in_byte; k++)
                         byteArray.Add(data[i * data_size_in_byte + k]);
-                    if (byteArray.Count >= 16)
+                    if (byteArray.Count >= ConstantDefine.HexLineBase)
                         newline = true;
                     if (i == data.Length / data_size_in_byte - 1 && byteArray.Count > 0)
                         newline = true;
@@ -488,7 +488,7 @@ namespace MCUChecksum
                 }
             }
             hex_str = sb.ToString().ToUpper();
-            return (int)0;
+            return ConstantDefine.S_OK;
         }
         /// <summary>
         /// 计算这个字符串的校验值
