@@ -92,8 +92,8 @@ namespace MCUChecksum
                 {
                     // Splitting on ':' leaves each record without its colon but with its line ending.
                     string[] lines = hex.Split(':');
-                    ArrayList AA = new ArrayList();
-                    ArrayList lin = new ArrayList();
+                    ArrayList baseAddresses = new ArrayList();
+                    ArrayList dataLines = new ArrayList();
                     foreach (string line in lines)
                     {
                         if (line != "")
@@ -104,29 +104,29 @@ namespace MCUChecksum
                                 // Each segment or linear base is collected. The largest one sizes the
                                 // buffer.
                                 int t = Convert.ToInt32(line.Substring(8, 4), 16) << 4;
-                                AA.Add(t);
+                                baseAddresses.Add(t);
                             }
                             else if (line.Substring(6, 2) == "04")
                             {   //linear address
                                 int t = Convert.ToInt32(line.Substring(8, 4), 16) << 16;
-                                AA.Add(t);
+                                baseAddresses.Add(t);
                             }
                             else if (line.Substring(6, 2) == "00")
                             {
-                                lin.Add(line);
+                                dataLines.Add(line);
                             }
                         }
 
                     }
-                    hex_string = (string[])lin.ToArray(typeof(string));
+                    hex_string = (string[])dataLines.ToArray(typeof(string));
                     int length = hex_string.Length;
                     // Size is the last data record's address plus its byte count, e.g. 0x1FF0 with
                     // 0x10 bytes gives 0x2000. The last data record must end highest.
-                    var row = Convert.ToInt32(hex_string[length - 1].Substring(2, 4), 16) + Convert.ToInt32(hex_string[length - 1].Substring(0, 2), 16);
+                    var dataEnd = Convert.ToInt32(hex_string[length - 1].Substring(2, 4), 16) + Convert.ToInt32(hex_string[length - 1].Substring(0, 2), 16);
                     // With no 02 or 04 records the object sequence is empty and Max returns null, so
-                    // the size is just row.
-                    var aa = AA.ToArray().Max();
-                    var all = aa == null ? row : (int)aa + row;
+                    // the size is just dataEnd.
+                    var maxBaseAddress = baseAddresses.ToArray().Max();
+                    var all = maxBaseAddress == null ? dataEnd : (int)maxBaseAddress + dataEnd;
                     hex_data = new byte[all];
                     // Replaces the array just allocated. Bytes that no record writes keep the
                     // InitByteArray fill.
