@@ -53,20 +53,17 @@ namespace MCUChecksum
         /// </summary>
         public static byte[] GetBytesLittleEnd(uint data)
         {
-            byte[] retByte = BitConverter.GetBytes(data);
-            return retByte;
+            return BitConverter.GetBytes(data);
         }
 
         public static byte[] GetBytesLittleEnd(int data)
         {
-            byte[] retByte = BitConverter.GetBytes(data);
-            return retByte;
+            return BitConverter.GetBytes(data);
         }
 
         public static byte[] GetBytesLittleEnd(short data)
         {
-            byte[] retByte = BitConverter.GetBytes(data);
-            return retByte;
+            return BitConverter.GetBytes(data);
         }
 
         /// <summary>

@@ -127,9 +127,7 @@ namespace MCUChecksum
                     // the size is just dataEnd.
                     var maxBaseAddress = baseAddresses.ToArray().Max();
                     var all = maxBaseAddress == null ? dataEnd : (int)maxBaseAddress + dataEnd;
-                    hex_data = new byte[all];
-                    // Replaces the array just allocated. Bytes that no record writes keep the
-                    // InitByteArray fill.
+                    // Bytes that no record writes keep the InitByteArray fill.
                     hex_data = HexEditHelper.InitByteArray(all, 32);
                     // Takes every split line, not only data records, so the 02 and 04 records are
                     // applied.
@@ -223,12 +221,10 @@ namespace MCUChecksum
                 crc = ChecksumHelper.GetChecksum32(NewByte);
             }
 
-            byte[] crc_byte = new byte[4];
-            byte[] length_byte = new byte[4];
             // Both values are stored in host byte order, little-endian on x86 and x64: checksum
             // first, then length.
-            crc_byte = BitConverter.GetBytes(crc);
-            length_byte = BitConverter.GetBytes(length);
+            byte[] crc_byte = BitConverter.GetBytes(crc);
+            byte[] length_byte = BitConverter.GetBytes(length);
             // Output is the original image, 0xFF up to address, then 4 checksum bytes and 4 length
             // bytes, e.g. address 0x2000 gives a 0x2008-byte image. The check above keeps hex_data
             // within it.
